@@ -351,17 +351,20 @@ namespace QuickBusinessManagerServer
 					}
 				}
 
-				// A second copy brings the first listed process's window forward and quits without
-				// creating a form; nothing guarantees that allProcesses[0] is the other copy
-				// rather than this one.
+				// A second copy brings the other copy's window forward and quits without
+				// creating a form.
 				if( count > 1 )
 				{
-					// The window handle is narrowed through int to uint under checked arithmetic,
-					// so a handle value outside the int range throws an OverflowException here.
+					System.Diagnostics.Process other = allProcesses[0];
+
+					if( other.Id == System.Diagnostics.Process.GetCurrentProcess().Id )
+						other = allProcesses[1];
+
+					// The window handle is narrowed to uint without an overflow check.
 					Company.ClientLibraries.Win32API.SetForegroundWindow( 
-						checked( (uint) (int) allProcesses[0].MainWindowHandle ) );
-					Company.ClientLibraries.Win32API.ShowWindow( checked( (uint) 
-						(int)allProcesses[0].MainWindowHandle ), 1 );
+						unchecked( (uint) (long) other.MainWindowHandle ) );
+					Company.ClientLibraries.Win32API.ShowWindow( unchecked( (uint) 
+						(long)other.MainWindowHandle ), 1 );
 					
 					System.Windows.Forms.Application.Exit();
 					return;
@@ -406,7 +409,7 @@ namespace QuickBusinessManagerServer
 		{
   		// Closing only hides the form while it is the active window; isActivated is cleared on
   		// Deactivate, so a close request arriving while the form is not active (for example when
-  		// hidden in the tray) exits the application instead of being cancelled.
+  		// hidden in the tray) closes the main form, which ends the application.
   		if( sender.ToString() == this.ToString() && isActivated )
 			{
 				e.Cancel = true;
@@ -418,8 +421,6 @@ namespace QuickBusinessManagerServer
 				// ends the process.
 				isActivated = false;
 			}
-			else
-				Application.Exit();
 		}
 
 		private void menuItemFilePause_Click(object sender, System.EventArgs e)
@@ -741,9 +742,8 @@ namespace QuickBusinessManagerServer
 				notifyIconPlay.Visible = false;
 				notifyIconPause.Visible = false;
 
-				// The tray menu items are left in their previous enabled state here; only the
-				// buttons are disabled.
 				buttonStop.Enabled = buttonStart.Enabled = false;
+				menuItemStop.Enabled = menuItemStart.Enabled = false;
 				this.Icon = notifyIconStop.Icon;
 
 				labelStatus.Text = "Not connected - " + @"\\" + 
@@ -1015,7 +1015,10 @@ namespace QuickBusinessManagerServer
 
 		private void MainForm_LocationChanged(object sender, System.EventArgs e)
 		{
-			SaveData();
+			// The window is first placed before Load has selected a service and read the stored
+			// settings; saving then would overwrite them.
+			if( comboBoxServices.SelectedIndex >= 0 )
+				SaveData();
 		}
 
 		private void MainForm_Deactivate(object sender, System.EventArgs e)

@@ -1,0 +1,17 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Company.ClientLibraries
+{
+	/// <summary>
+	/// Calls into the Windows user interface. Windows only.
+	/// </summary>
+	public class Win32API
+	{
+		[DllImport( "user32.dll" )]
+		public static extern bool SetForegroundWindow( uint hWnd );
+
+		[DllImport( "user32.dll" )]
+		public static extern bool ShowWindow( uint hWnd, int nCmdShow );
+	}
+}
