@@ -498,6 +498,9 @@ namespace QuickBusinessManagerServer
 			notifyIconStop.Visible = false;
 			notifyIconPause.Visible = false;
 
+			// Exit ends the program even while the window is active, which Closing would hide.
+			isActivated = false;
+
 			Application.Exit();
 		}
 

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using Microsoft.Win32;
 
-using QuickBusinessManagerServer;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
@@ -67,14 +66,13 @@ namespace QuickBusinessManagerServer.Tests
 			return File.ReadAllText( Path.Combine( machine, service ) );
 		}
 
-		private MainForm Open( bool multiUser )
+		private void Open( bool multiUser )
 		{
 			Registry.LocalMachine.CreateSubKey( @"Software\Company\ClientLibraries\Setup\Edition" )
 				.SetValue( "MultiUser", multiUser.ToString() );
 
 			form = new MainForm();
 			form.Show();
-			return form;
 		}
 
 		private T Field<T>( string name )
@@ -306,9 +304,22 @@ namespace QuickBusinessManagerServer.Tests
 		public void ExitFromTheTrayEndsTheProgram()
 		{
 			form = new MainForm();
-			form.Shown += delegate { Field<MenuItem>( "menuItemExit" ).PerformClick(); };
+			form.Shown += delegate
+			{
+				Raise( "MainForm_Activated" );
+				Field<MenuItem>( "menuItemExit" ).PerformClick();
+			};
+
+			bool ended = true;
+			Timer watchdog = new Timer();
+			watchdog.Interval = 5000;
+			watchdog.Tick += delegate { ended = false; form.Dispose(); };
+			timers.Add( watchdog );
+			watchdog.Start();
 
 			Application.Run( form );
+
+			Assert.True( ended );
 
 			Assert.False( Field<NotifyIcon>( "notifyIconPlay" ).Visible );
 			Assert.False( Field<NotifyIcon>( "notifyIconStop" ).Visible );
