@@ -112,12 +112,13 @@ namespace System.ServiceProcess
 			get
 			{
 				string root = Environment.GetEnvironmentVariable( "SCM_ROOT" );
+				string computer = Path.Combine( root ?? "", machineName );
 
-				if( root == null || !Directory.Exists( Path.Combine( root, machineName ) ) )
+				if( root == null || !Directory.Exists( computer ) )
 					throw new InvalidOperationException( "Cannot open Service Control Manager on computer '" + 
 						machineName + "'." );
 
-				string path = Path.Combine( Path.Combine( root, machineName ), serviceName );
+				string path = Path.Combine( computer, serviceName );
 
 				if( !File.Exists( path ) )
 					throw new InvalidOperationException( "Service " + serviceName + 

@@ -92,6 +92,14 @@ namespace QuickBusinessManagerServer.Tests
 			get { return Field<Label>( "labelStatus" ).Text; }
 		}
 
+		/// <summary>
+		/// The status line for a service of this computer.
+		/// </summary>
+		private static string Line( string status, string service )
+		{
+			return status + @" - \\" + Environment.MachineName + " - " + service;
+		}
+
 		private void Select( int index )
 		{
 			Field<ComboBox>( "comboBoxServices" ).SelectedIndex = index;
@@ -143,7 +151,7 @@ namespace QuickBusinessManagerServer.Tests
 			ComboBox combo = Field<ComboBox>( "comboBoxServices" );
 			Assert.Equal( services, combo.Items.Cast<string>() );
 			Assert.Equal( Environment.MachineName, Field<TextBox>( "textBoxServer" ).Text );
-			Assert.Equal( @"Running - \\" + Environment.MachineName + " - " + first, Status );
+			Assert.Equal( Line( "Running", first ), Status );
 			Assert.True( Field<Button>( "buttonStop" ).Enabled );
 			Assert.False( Field<Button>( "buttonStart" ).Enabled );
 		}
@@ -157,14 +165,14 @@ namespace QuickBusinessManagerServer.Tests
 			Select( 1 );
 			Assert.Equal( SQL, Field<System.ServiceProcess.ServiceController>( "serviceController" ).ServiceName );
 			Assert.False( Field<TextBox>( "textBoxPort" ).Visible );
-			Assert.Equal( @"Stoped - \\" + Environment.MachineName + " - " + SQL, Status );
+			Assert.Equal( Line( "Stoped", SQL ), Status );
 
 			Select( 2 );
-			Assert.Equal( @"Running - \\" + Environment.MachineName + " - " + Agent, Status );
+			Assert.Equal( Line( "Running", Agent ), Status );
 
 			Select( 0 );
 			Assert.True( Field<TextBox>( "textBoxPort" ).Visible );
-			Assert.Equal( @"Running - \\" + Environment.MachineName + " - " + QBM, Status );
+			Assert.Equal( Line( "Running", QBM ), Status );
 		}
 
 		[Fact]
@@ -186,7 +194,7 @@ namespace QuickBusinessManagerServer.Tests
 			Raise( "timer1_Tick" );
 
 			Assert.Equal( Environment.MachineName, server.Text );
-			Assert.Equal( @"Running - \\" + Environment.MachineName + " - " + QBM, Status );
+			Assert.Equal( Line( "Running", QBM ), Status );
 		}
 
 		[Theory]
@@ -218,7 +226,7 @@ namespace QuickBusinessManagerServer.Tests
 			Field<Button>( "buttonStart" ).PerformClick();
 
 			Assert.Equal( "Running", StatusOf( QBM ) );
-			Assert.Equal( @"Running - \\" + Environment.MachineName + " - " + QBM, Status );
+			Assert.Equal( Line( "Running", QBM ), Status );
 			Assert.False( Field<Button>( "buttonStart" ).Enabled );
 			Assert.Same( Field<NotifyIcon>( "notifyIconPlay" ).Icon, form.Icon );
 
@@ -242,7 +250,7 @@ namespace QuickBusinessManagerServer.Tests
 			Answer( "Yes" );
 			Field<Button>( "buttonStop" ).PerformClick();
 			Assert.Equal( "Stopped", StatusOf( QBM ) );
-			Assert.Equal( @"Stoped - \\" + Environment.MachineName + " - " + QBM, Status );
+			Assert.Equal( Line( "Stoped", QBM ), Status );
 			Assert.True( Field<Button>( "buttonStart" ).Enabled );
 		}
 
@@ -257,7 +265,7 @@ namespace QuickBusinessManagerServer.Tests
 			SetStatus( QBM, status );
 			Raise( "timer1_Tick" );
 
-			Assert.Equal( shown + @" - \\" + Environment.MachineName + " - " + QBM, Status );
+			Assert.Equal( Line( shown, QBM ), Status );
 		}
 
 		[Fact]
