@@ -361,10 +361,16 @@ namespace QuickBusinessManagerServer
 						other = allProcesses[1];
 
 					// The window handle is narrowed to uint without an overflow check.
-					Company.ClientLibraries.Win32API.SetForegroundWindow( 
-						unchecked( (uint) (long) other.MainWindowHandle ) );
-					Company.ClientLibraries.Win32API.ShowWindow( unchecked( (uint) 
-						(long)other.MainWindowHandle ), 1 );
+					uint handle = unchecked( (uint) (long) other.MainWindowHandle );
+
+					// A window hidden in the tray is no main window of its process, so it is
+					// found by its title.
+					if( handle == 0 )
+						handle = Company.ClientLibraries.Win32API.FindWindow( null, 
+							"QBM Service Manager" );
+
+					Company.ClientLibraries.Win32API.SetForegroundWindow( handle );
+					Company.ClientLibraries.Win32API.ShowWindow( handle, 1 );
 					
 					System.Windows.Forms.Application.Exit();
 					return;
@@ -669,9 +675,9 @@ namespace QuickBusinessManagerServer
 
 						this.Icon = notifyIconPlay.Icon;
 
-						notifyIconPlay.Text =
+						notifyIconPlay.Text = TrayText( 
 							labelStatus.Text = "Running - " + @"\\" + 
-							serviceController.MachineName + " - " + serviceController.ServiceName;
+							serviceController.MachineName + " - " + serviceController.ServiceName );
 
 						menuItemStart.Text = serviceController.ServiceName + " - Start";
 						menuItemStop.Text = serviceController.ServiceName + " - Stop";
@@ -679,9 +685,9 @@ namespace QuickBusinessManagerServer
 						break;
 
 					case ServiceControllerStatus.StartPending:
-						notifyIconStop.Text = 
+						notifyIconStop.Text = TrayText( 
 							labelStatus.Text = "Starting - " + @"\\" + 
-							serviceController.MachineName + " - " + serviceController.ServiceName;
+							serviceController.MachineName + " - " + serviceController.ServiceName );
 						break;
 
 					case ServiceControllerStatus.Stopped:
@@ -699,9 +705,9 @@ namespace QuickBusinessManagerServer
 
 						this.Icon = notifyIconStop.Icon;
 						
-						notifyIconStop.Text =
+						notifyIconStop.Text = TrayText( 
 							labelStatus.Text = "Stoped - " + @"\\" + 
-							serviceController.MachineName + " - " + serviceController.ServiceName;
+							serviceController.MachineName + " - " + serviceController.ServiceName );
 						
 						menuItemStart.Text = serviceController.ServiceName + " - Start";
 						menuItemStop.Text = serviceController.ServiceName + " - Stop";
@@ -709,9 +715,9 @@ namespace QuickBusinessManagerServer
 						break;
 
 					case ServiceControllerStatus.StopPending:
-						notifyIconStop.Text = 
+						notifyIconStop.Text = TrayText( 
 							labelStatus.Text = "Stopping - " + @"\\" + 
-							serviceController.MachineName + " - " + serviceController.ServiceName;
+							serviceController.MachineName + " - " + serviceController.ServiceName );
 						break;
 
 					case ServiceControllerStatus.Paused:
@@ -729,9 +735,9 @@ namespace QuickBusinessManagerServer
 
 						this.Icon = notifyIconPause.Icon;
 
-						notifyIconPause.Text =
+						notifyIconPause.Text = TrayText( 
 							labelStatus.Text = "Paused - " + @"\\" + 
-							serviceController.MachineName + " - " + serviceController.ServiceName;
+							serviceController.MachineName + " - " + serviceController.ServiceName );
 
 						buttonStart.Text = "Continue";
 						menuItemStart.Text = serviceController.ServiceName + " - Continue";
@@ -754,6 +760,15 @@ namespace QuickBusinessManagerServer
 			}
 
 			Application.DoEvents();
+		}
+
+		/// <summary>
+		/// Cuts a status line to the 63 characters that a tray icon's text may hold; a longer one,
+		/// such as one naming a server by its full name, throws.
+		/// </summary>
+		private static string TrayText( string text )
+		{
+			return text.Length > 63 ? text.Substring( 0, 63 ) : text;
 		}
 
 		private void Pause()
@@ -1019,8 +1034,9 @@ namespace QuickBusinessManagerServer
 		private void MainForm_LocationChanged(object sender, System.EventArgs e)
 		{
 			// The window is first placed before Load has selected a service and read the stored
-			// settings; saving then would overwrite them.
-			if( comboBoxServices.SelectedIndex >= 0 )
+			// settings; saving then would overwrite them. A minimized window stands off the
+			// screen, where the next start would put it back.
+			if( comboBoxServices.SelectedIndex >= 0 && WindowState != FormWindowState.Minimized )
 				SaveData();
 		}
 

@@ -176,10 +176,19 @@ namespace QuickBusinessManagerServer.Tests
 		}
 
 		[Fact]
-		public void AnUnknownServerIsNotConnectedAndAnEmptyOneFallsBackToThisComputer()
+		public void ATypedServerIsWatchedAnUnknownOneIsNotConnectedAndAnEmptyOneIsThisComputer()
 		{
 			Open( true );
 			TextBox server = Field<TextBox>( "textBoxServer" );
+
+			string fullName = "server01.corp.example.com";
+			Directory.CreateDirectory( Path.Combine( Root, fullName ) );
+			File.WriteAllText( Path.Combine( Root, fullName, QBM ), "Running" );
+			server.Text = fullName;
+			Raise( "timer1_Tick" );
+
+			Assert.Equal( @"Running - \\" + fullName + " - " + QBM, Status );
+			Assert.True( Field<Button>( "buttonStop" ).Enabled );
 
 			server.Text = "nowhere";
 			Raise( "timer1_Tick" );

@@ -13,5 +13,11 @@ namespace Company.ClientLibraries
 
 		[DllImport( "user32.dll" )]
 		public static extern bool ShowWindow( uint hWnd, int nCmdShow );
+
+		/// <summary>
+		/// Finds a top-level window, hidden or shown, by its class or title.
+		/// </summary>
+		[DllImport( "user32.dll" )]
+		public static extern uint FindWindow( string lpClassName, string lpWindowName );
 	}
 }
