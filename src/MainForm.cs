@@ -312,9 +312,9 @@ namespace QuickBusinessManagerServer
 			this.MaximizedBoundsChanged += new System.EventHandler(this.MainForm_MaximizedBoundsChanged);
 			this.Activated += new System.EventHandler(this.MainForm_Activated);
 			this.Move += new System.EventHandler(this.MainForm_Move);
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
 			this.LocationChanged += new System.EventHandler(this.MainForm_LocationChanged);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 
@@ -380,7 +380,7 @@ namespace QuickBusinessManagerServer
 			System.Windows.Forms.Application.Run(new MainForm());
 		}
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void MainForm_Load(object sender, System.EventArgs e)
 		{
 			if(GlobalRules.IsMultiUser)
 				comboBoxServices.Items.Add( QBMServiceName );
@@ -411,7 +411,7 @@ namespace QuickBusinessManagerServer
 		{
 			Stop( false );
 		}
-		private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
   		// Closing only hides the form while it is the active window; isActivated is cleared on
   		// Deactivate, so a close request arriving while the form is not active (for example when
