@@ -112,8 +112,8 @@ namespace QuickBusinessManagerServer
 			this.notifyIconPlay.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIconPlay.Icon")));
 			this.notifyIconPlay.Text = "Running - Quick Business Manager Server";
 			this.notifyIconPlay.MouseMove += new System.Windows.Forms.MouseEventHandler(this.notifyIconPlay_MouseMove);
-			this.notifyIconPlay.DoubleClick += new System.EventHandler(this.notifyIcon1_DoubleClick);
-			this.notifyIconPlay.MouseDown += new System.Windows.Forms.MouseEventHandler(this.notifyIcon1_MouseDown);
+			this.notifyIconPlay.DoubleClick += new System.EventHandler(this.notifyIconPlay_DoubleClick);
+			this.notifyIconPlay.MouseDown += new System.Windows.Forms.MouseEventHandler(this.notifyIconPlay_MouseDown);
 			// 
 			// contextMenu1
 			// 
@@ -576,7 +576,7 @@ namespace QuickBusinessManagerServer
 			Exit();
 		}
 
-		private void notifyIcon1_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void notifyIconPlay_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 		}
 
@@ -587,7 +587,7 @@ namespace QuickBusinessManagerServer
 			Activate();
 		}
 
-		private void notifyIcon1_DoubleClick(object sender, System.EventArgs e)
+		private void notifyIconPlay_DoubleClick(object sender, System.EventArgs e)
 		{
 			ShowForm();
 		}
@@ -629,7 +629,7 @@ namespace QuickBusinessManagerServer
 
 		private void notifyIconStop_DoubleClick(object sender, System.EventArgs e)
 		{
-			notifyIcon1_DoubleClick( sender, e );
+			notifyIconPlay_DoubleClick( sender, e );
 		}
 
 		private void menuItemClear_Click(object sender, System.EventArgs e)

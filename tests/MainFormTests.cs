@@ -287,7 +287,7 @@ namespace QuickBusinessManagerServer.Tests
 			Assert.True( form.Visible );
 
 			form.Hide();
-			Raise( "notifyIcon1_DoubleClick" );
+			Raise( "notifyIconPlay_DoubleClick" );
 			Assert.True( form.Visible );
 		}
 
